@@ -47,7 +47,7 @@ namespace SelviRex.Modules.Encryption
         /// to the Encrypt() function as a param.
         /// </summary>
         /// <param name="PlainText">plain text string for encryption</param>
-        /// <returns>the encrypted byte array decoded as a UTF-8 string</returns>
+        /// <returns>the encrypted byte array as a Base64 string</returns>
         public string Encrypt(string PlainText)
         {
             try
@@ -55,8 +55,8 @@ namespace SelviRex.Modules.Encryption
                 // We encode it to byte[] then encrypt it
                 byte[] PlainTextBytes = Encoding.UTF8.GetBytes(PlainText);
                 byte[] Encrypted = Encrypt(PlainTextBytes);
-                // Then the encrypted byte[] is decoded to a string
-                return Encoding.UTF8.GetString(Encrypted);
+                // Then the encrypted byte[] is written as a Base64 string
+                return Convert.ToBase64String(Encrypted);
             }
             catch (Exception E)
             {
@@ -135,22 +135,22 @@ namespace SelviRex.Modules.Encryption
         }
 
         /// <summary>
-        /// This function takes an encrypted value string, encodes it to UTF-8 bytes and extracts the salt and IV along with the text from it. Then decrypt the text.
+        /// This function takes an encrypted value string, reads its bytes from Base64 and extracts the salt and IV along with the text from it. Then decrypt the text.
         /// </summary>
         /// <param name="CipherTextPlainWithSaltAndIv">plain text data representing a byte[] of an encrypted value with the salt and IV added as prefix.</param>
-        /// <returns>a decrypted string value.</returns>
+        /// <returns>a decrypted string value, without the zero padding of its last block.</returns>
         public string Decrypt(string CipherTextPlainWithSaltAndIv)
         {
             try
             {
                 // convert the string to byte
-                byte[] CipherTextBytesWithSaltAndIv = Encoding.UTF8.GetBytes(CipherTextPlainWithSaltAndIv);
+                byte[] CipherTextBytesWithSaltAndIv = Convert.FromBase64String(CipherTextPlainWithSaltAndIv);
 
                 // Decrypt
                 byte[] Decrypted = Decrypt(CipherTextBytesWithSaltAndIv);
 
-                // Encode the decrypted value to string
-                return Encoding.UTF8.GetString(Decrypted);
+                // Encode the decrypted value to string and drop the zero padding
+                return Encoding.UTF8.GetString(Decrypted).TrimEnd('\0');
             }
             catch (Exception E)
             {

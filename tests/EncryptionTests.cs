@@ -66,6 +66,18 @@ namespace Tests
         }
 
         [Fact]
+        public void EncryptText_IsBase64_AndDecryptsToExactlyTheText()
+        {
+            var encryption = new Encryption(_logConfig, "pässwort");
+            foreach (string text in new[] { "Grüße, Welt — ✓ 0123456789 0123456789", "kurz" })
+            {
+                string encrypted = encryption.Encrypt(text);
+                Convert.FromBase64String(encrypted);
+                Assert.Equal(text, encryption.Decrypt(encrypted));
+            }
+        }
+
+        [Fact]
         public void Encryption_RefusesANullPassword()
         {
             Assert.Throws<ArgumentNullException>(() => new Encryption(_logConfig, null));
