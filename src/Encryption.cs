@@ -14,7 +14,7 @@ namespace SelviRex.Modules.Encryption
         private readonly string _password;
 
         // Encryption configuration
-        private PaddingMode _paddingMode = PaddingMode.Zeros;
+        private PaddingMode _paddingMode = PaddingMode.PKCS7;
         private CipherMode _cipherMode = CipherMode.CBC;
         const int KEY_SIZE = 256;
         const int DERIVATION_ITERATIONS = 1000;
@@ -90,7 +90,7 @@ namespace SelviRex.Modules.Encryption
                     {
                         symmetricKey.BlockSize = BLOCK_SIZE;
                         symmetricKey.Mode = _cipherMode; // mode of operation (default CBC)
-                        symmetricKey.Padding = _paddingMode; // default Zeros
+                        symmetricKey.Padding = _paddingMode; // default PKCS7
                         using (var encryptor = symmetricKey.CreateEncryptor(keyBytes, IV))
                         {
                             using (MemoryStream MemStream = new MemoryStream())
@@ -138,7 +138,7 @@ namespace SelviRex.Modules.Encryption
         /// This function takes an encrypted value string, reads its bytes from Base64 and extracts the salt and IV along with the text from it. Then decrypt the text.
         /// </summary>
         /// <param name="CipherTextPlainWithSaltAndIv">plain text data representing a byte[] of an encrypted value with the salt and IV added as prefix.</param>
-        /// <returns>a decrypted string value, without the zero padding of its last block.</returns>
+        /// <returns>a decrypted string value.</returns>
         public string Decrypt(string CipherTextPlainWithSaltAndIv)
         {
             try
@@ -149,8 +149,8 @@ namespace SelviRex.Modules.Encryption
                 // Decrypt
                 byte[] Decrypted = Decrypt(CipherTextBytesWithSaltAndIv);
 
-                // Encode the decrypted value to string and drop the zero padding
-                return Encoding.UTF8.GetString(Decrypted).TrimEnd('\0');
+                // Encode the decrypted value to string
+                return Encoding.UTF8.GetString(Decrypted);
             }
             catch (Exception E)
             {
@@ -198,10 +198,12 @@ namespace SelviRex.Modules.Encryption
                                 using (CryptoStream CryptoStream = new CryptoStream(MemStream, Decryptor, CryptoStreamMode.Read))
                                 {
                                     byte[] PlainTextBytes = new byte[CipherValueBytes.Length];
-                                    int DecryptedByteCount = CryptoStream.Read(PlainTextBytes, 0, PlainTextBytes.Length);
+                                    int DecryptedByteCount = 0, ReadCount;
+                                    while ((ReadCount = CryptoStream.Read(PlainTextBytes, DecryptedByteCount, PlainTextBytes.Length - DecryptedByteCount)) > 0)
+                                        DecryptedByteCount += ReadCount;
                                     MemStream.Close();
                                     CryptoStream.Close();
-                                    return PlainTextBytes;
+                                    return PlainTextBytes.Take(DecryptedByteCount).ToArray();
                                 }
                             }
                         }

@@ -119,7 +119,7 @@ namespace SelviRex.Modules.Encryption
                 //Entschlüsselte Bytes in Text wandeln
                 string fullData = System.Text.Encoding.Unicode.GetString(memstreamOut.ToArray());
                 //Löscht den Salt aus dem entschlüsselten String heraus
-                fullData = fullData.Replace(SALT_VALUE, "");
+                if (fullData.StartsWith(SALT_VALUE, StringComparison.Ordinal)) fullData = fullData.Substring(SALT_VALUE.Length);
 
                 //Rückgabe der entschlüsselten Daten
                 return fullData;

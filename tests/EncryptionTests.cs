@@ -47,29 +47,29 @@ namespace Tests
         public async Task Encrypt_PrependsSaltAndIv_AndDecryptsWithTheSamePasswordOnly()
         {
             var encryption = new Encryption(_logConfig, "pässwort");
-            byte[] first = encryption.Encrypt(_input);
-            byte[] second = await encryption.EncryptAsync(_input);
+            byte[] input = _input.Concat(new byte[3]).ToArray();
+            byte[] first = encryption.Encrypt(input);
+            byte[] second = await encryption.EncryptAsync(input);
 
             // 32 bytes of salt, 32 of IV, then whole 32-byte blocks of cipher text
             Assert.Equal(64 + 64, first.Length);
             Assert.NotEqual(first.Take(64), second.Take(64));
             Assert.NotEqual(first.Skip(64), second.Skip(64));
 
-            foreach (byte[] decrypted in new[] { encryption.Decrypt(first), await encryption.DecryptAsync(second) })
-            {
-                Assert.Equal(_input, decrypted.Take(_input.Length));
-                Assert.All(decrypted.Skip(_input.Length), b => Assert.Equal(0, b));
-            }
+            // exactly the input back, its own trailing zeros too
+            Assert.Equal(input, encryption.Decrypt(first));
+            Assert.Equal(input, await encryption.DecryptAsync(second));
 
-            byte[] wrong = new Encryption(_logConfig, "anders").Decrypt(first);
-            Assert.NotEqual(_input, wrong.Take(_input.Length));
+            byte[] wrong = null;
+            try { wrong = new Encryption(_logConfig, "anders").Decrypt(first); } catch (System.Security.Cryptography.CryptographicException) { }
+            Assert.NotEqual(input, wrong);
         }
 
         [Fact]
         public void EncryptText_IsBase64_AndDecryptsToExactlyTheText()
         {
             var encryption = new Encryption(_logConfig, "pässwort");
-            foreach (string text in new[] { "Grüße, Welt — ✓ 0123456789 0123456789", "kurz" })
+            foreach (string text in new[] { "Grüße, Welt — ✓ 0123456789 0123456789", "kurz", "Null am Ende\0" })
             {
                 string encrypted = encryption.Encrypt(text);
                 Convert.FromBase64String(encrypted);
