@@ -53,8 +53,8 @@ namespace SelviRex.Modules.Encryption
             }
             catch (Exception E)
             {
-                _logger.Error((Exception)E);
-                throw (Exception)E;
+                _logger.Error(E);
+                throw E;
             }
         }
 
@@ -96,8 +96,8 @@ namespace SelviRex.Modules.Encryption
             }
             catch (Exception E)
             {
-                _logger.Error((Exception)E);
-                throw (Exception)E;
+                _logger.Error(E);
+                throw E;
             }
         }
     }

@@ -60,8 +60,8 @@ namespace SelviRex.Modules.Encryption
             }
             catch (Exception E)
             {
-                _logger.Error((Exception)E);
-                throw (Exception)E;
+                _logger.Error(E);
+                throw E;
             }
         }
 
@@ -115,8 +115,8 @@ namespace SelviRex.Modules.Encryption
             }
             catch (Exception E)
             {
-                _logger.Error((Exception)E);
-                throw (Exception)E;
+                _logger.Error(E);
+                throw E;
             }
         }
         #endregion Encrypt
@@ -154,8 +154,8 @@ namespace SelviRex.Modules.Encryption
             }
             catch (Exception E)
             {
-                _logger.Error((Exception)E);
-                throw (Exception)E;
+                _logger.Error(E);
+                throw E;
             }
         }
 
@@ -212,8 +212,8 @@ namespace SelviRex.Modules.Encryption
             }
             catch (Exception E)
             {
-                _logger.Error((Exception)E);
-                throw (Exception)E;
+                _logger.Error(E);
+                throw E;
             }
         }
         #endregion Decrypt
