@@ -57,7 +57,7 @@ namespace SelviRex.Modules.Encryption
             byte[] hash = sha1.ComputeHash(keyBytes);
 
             // Hashgröße auf benötigte Länge anpassen
-            hash = (byte[])Utils.CopyArray((Array)hash, (Array)new byte[length - 1 + 1]);
+            hash = (byte[])Utils.CopyArray(hash, new byte[length]);
 
             return hash;
         }
