@@ -17,7 +17,7 @@ namespace SelviRex.Modules.Encryption
         string SALT_VALUE;
 
         /// <summary>
-        /// Erzeugt eine Instanz der TDESCrypto-Klasse mit Key aus der Konstanten DEFAULT_KEY und dem Salt aus der Konstanten SALT_VALUE.
+        /// Erzeugt eine Instanz der EncryptionLegacy-Klasse mit Key aus der Konstanten DEFAULT_KEY und dem Salt aus der Konstanten SALT_VALUE.
         /// </summary>
 
         public EncryptionLegacy()
@@ -31,7 +31,7 @@ namespace SelviRex.Modules.Encryption
         }
 
         /// <summary>
-        /// Erzeugt eine Instanz der TDESCrypto-Klasse mit dem übergebenen Key und dem Salt aus der Konstanten SALT_VALUE.
+        /// Erzeugt eine Instanz der EncryptionLegacy-Klasse mit dem übergebenen Key und dem Salt aus der Konstanten SALT_VALUE.
         /// </summary>
         /// <param name="key"></param>
         public EncryptionLegacy(string key)
